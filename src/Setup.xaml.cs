@@ -1,0 +1,43 @@
+using System;
+using System.Text;
+using System.Windows.Media.Animation;
+using System.Net;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace MiniDict
+{
+    /// <summary>
+    /// Interaction logic for Setup.xaml
+    /// </summary>
+    public partial class Setup : Window
+    {
+        #region Constructs
+        public Setup()
+        {
+            InitializeComponent();
+            webTest.NavigateToString("Sample<b>Text</b>");
+            // This blocks the constructor on the network until the service answers. The sample
+            // text navigated just above is replaced as soon as it returns.
+            string response = GetResponse();
+            webTest.NavigateToString(response);
+        }
+        #endregion
+
+        #region Methods
+        /// <summary>
+        /// Reads the whole body as UTF-8, whatever charset the server declares.
+        /// </summary>
+        private string GetResponse()
+        {
+            HttpWebRequest res = (HttpWebRequest)WebRequest.CreateDefault(new Uri("http://dict-co.iciba.com/api/dictionary.php?w=tab"));
+            HttpWebResponse hwr = (HttpWebResponse)res.GetResponse();
+            Stream s = hwr.GetResponseStream();
+            StreamReader read = new StreamReader(s, Encoding.UTF8);
+            string html = read.ReadToEnd();
+            return html;
+        } 
+        #endregion
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+
+namespace MiniDict
+{
+    /// <summary>
+    /// Holds a string and raises Changed every time Text is assigned, even to the same value.
+    /// </summary>
+    public class StringChangedEvent
+    {
+        public event StringEventHandler Changed;
+
+        string text;
+
+        protected virtual void OnChanged(StringChangedEventArgs e)
+        {
+            if (Changed != null)
+            {
+                Changed(this, e);
+            }
+        }
+
+        public string Text
+        {
+            get
+            {
+                return text;
+            }
+            set
+            {
+                text = value;
+                // This calls the event directly instead of OnChanged, so a handler must be
+                // attached before Text is first set.
+                Changed(this, new StringChangedEventArgs(text));
+            }
+        }
+    }
+
+    public class StringChangedEventArgs : EventArgs
+    {
+        private string _text;
+
+        public StringChangedEventArgs(string text)
+        {
+            this._text = text;
+        }
+
+        public string Text
+        {
+            get
+            {
+                return this._text;
+            }
+        }
+    }
+}
