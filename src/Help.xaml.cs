@@ -167,7 +167,7 @@ namespace MiniDict
         /// </summary>
         private void SetIcon()
         {
-            System.Drawing.Bitmap btmp = Properties.Resources.MN_SOFT.ToBitmap();
+            System.Drawing.Bitmap btmp = Properties.Resources.VELVETRA.ToBitmap();
             MemoryStream ms = new MemoryStream();
             btmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
             ImageSourceConverter imgsc = new ImageSourceConverter();
