@@ -10,13 +10,13 @@ namespace MiniDict
     public class Common
     {
         [DllImport("kernel32.dll", EntryPoint = "SetProcessWorkingSetSize")]
-        private static extern int SetProcessWorkingSetSize(IntPtr proc, int min, int max);
+        private static extern int SetProcessWorkingSetSize(IntPtr proc, IntPtr min, IntPtr max);
 
         public static void ReleaseMemory()
         {
             // Passing -1 for both sizes asks Windows to trim the working set. Pages come back when
             // next touched, so this lowers resident memory, not allocations.
-            SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, -1, -1);
+            SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, new IntPtr(-1), new IntPtr(-1));
         }
 
         public static void LoopReleaseMemory()

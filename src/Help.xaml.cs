@@ -170,6 +170,7 @@ namespace MiniDict
             System.Drawing.Bitmap btmp = Properties.Resources.VELVETRA.ToBitmap();
             MemoryStream ms = new MemoryStream();
             btmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            btmp.Dispose();
             ImageSourceConverter imgsc = new ImageSourceConverter();
             this.Icon = (ImageSource)imgsc.ConvertFrom(ms);
         }

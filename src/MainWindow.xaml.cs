@@ -66,10 +66,16 @@ namespace MiniDict
             }
             else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.V)
             {
-                // The key is not marked handled, so the ComboBox then pastes the clipboard text
-                // with line breaks turned into spaces.
-                string str = Clipboard.GetText(TextDataFormat.Text);
-                Clipboard.SetText(str.Replace(Environment.NewLine, " "));
+                // Inserts the clipboard text into the box with line breaks turned into spaces and
+                // marks the key handled, so the clipboard itself is left as it is. Without text,
+                // the ComboBox's own paste runs.
+                if (Clipboard.ContainsText(TextDataFormat.Text))
+                {
+                    TextBox box = (TextBox)txtSearch.Template.FindName("PART_EditableTextBox", txtSearch);
+                    box.SelectedText = Clipboard.GetText(TextDataFormat.Text).Replace(Environment.NewLine, " ");
+                    box.CaretIndex = box.SelectionStart + box.SelectionLength;
+                    e.Handled = true;
+                }
                 return;
             }
         }
@@ -81,6 +87,7 @@ namespace MiniDict
             Bitmap bitmap = MiniDict.Properties.Resources.VELVETRA.ToBitmap(); 
             MemoryStream memoryStream = new MemoryStream(); 
             bitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png); 
+            bitmap.Dispose();
             System.Windows.Media.ImageSourceConverter imgSourceConvert = new System.Windows.Media.ImageSourceConverter(); 
             imageIcon.Source = (System.Windows.Media.ImageSource)imgSourceConvert.ConvertFrom(memoryStream);
         }
@@ -104,7 +111,7 @@ namespace MiniDict
                     }
                     else if ((Keyboard.Modifiers & ModifierKeys.Shift) > 0)
                     {
-                        StartProcess(searchByGoogle + searchStr);
+                        StartProcess(searchByGoogle + Uri.EscapeDataString(searchStr));
                     }
                     else if (searchStr.StartsWith(">") || searchStr.StartsWith("》"))
                     {
@@ -116,7 +123,7 @@ namespace MiniDict
                     }
                     else if (searchStr.StartsWith("?") || searchStr.StartsWith("？") || searchStr.EndsWith("?") || searchStr.EndsWith("？"))
                     {
-                        StartProcess(searchByGoogle + searchStr.Replace("?", "").Replace("？", ""));
+                        StartProcess(searchByGoogle + Uri.EscapeDataString(searchStr.Replace("?", "").Replace("？", "")));
                     }
                     else if (IsUri(searchStr))
                     {
@@ -161,23 +168,23 @@ namespace MiniDict
             else if (e.Key == Key.F3)   //迷你搜索
             {
                 // The function-key searches run even when the box is empty.
-                StartProcess(searchByVelvetra + txtSearch.Text.Trim());
+                StartProcess(searchByVelvetra + Uri.EscapeDataString(txtSearch.Text.Trim()));
             }
             else if (e.Key == Key.F5)   //谷歌搜索
             {
-                StartProcess(searchByGoogle + txtSearch.Text.Trim());
+                StartProcess(searchByGoogle + Uri.EscapeDataString(txtSearch.Text.Trim()));
             }
             else if (e.Key == Key.F6)   //百度搜索
             {
-                StartProcess(searchByBaidu + txtSearch.Text.Trim());
+                StartProcess(searchByBaidu + Uri.EscapeDataString(txtSearch.Text.Trim()));
             }
             else if (e.Key == Key.F7)   //必应搜索
             {
-                StartProcess(searchByBing + txtSearch.Text.Trim());
+                StartProcess(searchByBing + Uri.EscapeDataString(txtSearch.Text.Trim()));
             }
             else if (e.Key == Key.F8)   //Wikipedia
             {
-                StartProcess(searchByWikipedia + txtSearch.Text.Trim());
+                StartProcess(searchByWikipedia + Uri.EscapeDataString(txtSearch.Text.Trim()));
             }
             else if (e.Key == Key.Escape)   //清除查询框
             {
@@ -282,11 +289,11 @@ namespace MiniDict
             }
             catch
             {
-                OpenWebSite(searchByGoogle + cmd);
+                OpenWebSite(searchByGoogle + Uri.EscapeDataString(cmd));
             }
 
-            // Strips the known prefixes so history keeps the typed text, e.g. a Google search for
-            // "abc" is stored as "abc".
+            // Strips the known prefixes and the search text's escaping so history keeps the typed
+            // text, e.g. a Google search for "c++" is stored as "c++".
             cmd = cmd.Replace(searchByVelvetra, "");
             cmd = cmd.Replace(searchByGoogle, "");
             cmd = cmd.Replace(searchByBaidu, "");
@@ -295,7 +302,7 @@ namespace MiniDict
             cmd = cmd.Replace(googleTranslateToEn, "");
             cmd = cmd.Replace(googleTranslateToZh, "");
             cmd = cmd.Replace("http://", "");
-            AddHistory(cmd);
+            AddHistory(Uri.UnescapeDataString(cmd));
         }
 
         public void OpenWebSite(string url)
@@ -326,13 +333,13 @@ namespace MiniDict
                 cmdList.Add("iexplore.exe");
 
                 // Reuses the first running process whose lower-cased name is in the list, passing
-                // the URL as its argument. Otherwise the system's default handler opens the URL.
+                // the URL quoted as one argument. Otherwise the system's default handler opens it.
                 Process[] pList = Process.GetProcesses();
                 foreach (Process p in pList)
                 {
                     if (cmdList.Contains(p.ProcessName.ToLower()))
                     {
-                        Process.Start(p.ProcessName, url);
+                        Process.Start(p.ProcessName, "\"" + url.Replace("\"", "%22") + "\"");
                         return;
                     }
                 }
@@ -344,7 +351,7 @@ namespace MiniDict
                 {
                     // Last resort when listing or starting processes throws; a failure here is
                     // ignored.
-                    Process.Start("iexplore.exe", url);
+                    Process.Start("iexplore.exe", "\"" + url.Replace("\"", "%22") + "\"");
                 }
                 catch
                 { }

@@ -32,11 +32,13 @@ namespace MiniDict
         private string GetResponse()
         {
             HttpWebRequest res = (HttpWebRequest)WebRequest.CreateDefault(new Uri("http://dict-co.iciba.com/api/dictionary.php?w=tab"));
-            HttpWebResponse hwr = (HttpWebResponse)res.GetResponse();
-            Stream s = hwr.GetResponseStream();
-            StreamReader read = new StreamReader(s, Encoding.UTF8);
-            string html = read.ReadToEnd();
-            return html;
+            using (HttpWebResponse hwr = (HttpWebResponse)res.GetResponse())
+            using (Stream s = hwr.GetResponseStream())
+            using (StreamReader read = new StreamReader(s, Encoding.UTF8))
+            {
+                string html = read.ReadToEnd();
+                return html;
+            }
         } 
         #endregion
     }

@@ -28,9 +28,7 @@ namespace MiniDict
             set
             {
                 text = value;
-                // This calls the event directly instead of OnChanged, so a handler must be
-                // attached before Text is first set.
-                Changed(this, new StringChangedEventArgs(text));
+                OnChanged(new StringChangedEventArgs(text));
             }
         }
     }

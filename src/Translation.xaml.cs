@@ -222,10 +222,9 @@ namespace MiniDict
                     }
                     else
                     {
-                        // Without commas, the definition splits on spaces and the control
-                        // characters U+0010 and U+0013. Each piece becomes a link followed by a
-                        // space.
-                        var arrdef = txt.Split(new char[] { ' ', '\u0010', '\u0013' }, StringSplitOptions.RemoveEmptyEntries);
+                        // Without commas, the definition splits on spaces and line breaks. Each
+                        // piece becomes a link followed by a space.
+                        var arrdef = txt.Split(new char[] { ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
                         foreach (var item in arrdef)
                         {
                             AddHyperlinkTranslation(item.Trim(), "open://window");
@@ -500,6 +499,7 @@ namespace MiniDict
             Bitmap bitmap = Properties.Resources.VELVETRA.ToBitmap(); 
             MemoryStream memoryStream = new MemoryStream(); 
             bitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png); 
+            bitmap.Dispose();
             System.Windows.Media.ImageSourceConverter imgSourceConvert = new System.Windows.Media.ImageSourceConverter(); 
             this.Icon = (System.Windows.Media.ImageSource)imgSourceConvert.ConvertFrom(memoryStream);
         }

@@ -22,5 +22,18 @@ namespace MiniDict.Tests
 
             Assert.Equal(new[] { "apple", "apple", "fruit" }, raised);
         }
+
+        /// <summary>
+        /// Text may be set before any handler is attached to Changed.
+        /// </summary>
+        [Fact]
+        public void AssignmentWithNoHandlerKeepsTheText()
+        {
+            var searchText = new StringChangedEvent();
+
+            searchText.Text = "apple";
+
+            Assert.Equal("apple", searchText.Text);
+        }
     }
 }
