@@ -31,13 +31,12 @@ namespace MiniDict
         /// </summary>
         private string GetResponse()
         {
-            HttpWebRequest res = (HttpWebRequest)WebRequest.CreateDefault(new Uri("http://dict-co.iciba.com/api/dictionary.php?w=tab"));
-            using (HttpWebResponse hwr = (HttpWebResponse)res.GetResponse())
-            using (Stream s = hwr.GetResponseStream())
-            using (StreamReader read = new StreamReader(s, Encoding.UTF8))
+            HttpWebRequest request = (HttpWebRequest)WebRequest.CreateDefault(new Uri("http://dict-co.iciba.com/api/dictionary.php?w=tab"));
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            using (Stream stream = response.GetResponseStream())
+            using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
             {
-                string html = read.ReadToEnd();
-                return html;
+                return reader.ReadToEnd();
             }
         } 
         #endregion
