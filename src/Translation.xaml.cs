@@ -369,8 +369,7 @@ namespace MiniDict
 
         /// <summary>
         /// Recursively renders the siblings after node until the end or an unrecognised element
-        /// name. parentName is the previous sibling's name, not a parent, and recursion depth grows
-        /// by one per sibling.
+        /// name. Recursion depth grows by one per sibling.
         /// </summary>
         private void AddAcceptation(System.Windows.Media.Color color, XmlNode node)
         {
@@ -380,43 +379,43 @@ namespace MiniDict
             }
             else
             {
-                string parentName = node.LocalName;
+                string previousName = node.LocalName;
 
                 node = node.NextSibling;
 
-                string sibilingName = node.LocalName;
+                string siblingName = node.LocalName;
 
-                if (sibilingName == "ps")
+                if (siblingName == "ps")
                 {
                     AddTextTranslation(color, " [" + node.InnerText + "] ", true);
                     AddAcceptation(color, node);
                 }
-                else if (sibilingName == "pron")
+                else if (siblingName == "pron")
                 {
                     AddHyperlinkTranslation("[发音]", node.InnerText);
                     AddAcceptation(color, node);
                 }
-                else if (sibilingName == "FE")
+                else if (siblingName == "FE")
                 {
                     // An FE straight after the key starts a new line; after other elements it
                     // continues the current line.
-                    if (parentName == "key")
+                    if (previousName == "key")
                     {
                         AddTextTranslation(Environment.NewLine);
                     }
                     AddTextTranslation(color, node.InnerText.Trim());
                     AddAcceptation(color, node);
                 }
-                else if (sibilingName == "pos")
+                else if (siblingName == "pos")
                 {
                     AddTextTranslation(Environment.NewLine);
                     AddTextTranslation(color, node.InnerText);
                     AddAcceptation(color, node);
                 }
-                else if (sibilingName == "acceptation")
+                else if (siblingName == "acceptation")
                 {
                     // An acceptation directly after an FE stays on the FE's line.
-                    if (parentName != "FE")
+                    if (previousName != "FE")
                     {
                         AddTextTranslation(Environment.NewLine);
                     }
@@ -485,12 +484,12 @@ namespace MiniDict
 
         private void AddHyperlinkTranslation(string text, string uri)
         {
-            var logHyperlink = new HyperlinkExtension(this);
-            logHyperlink.Inlines.Add(text);
+            var hyperlink = new HyperlinkExtension(this);
+            hyperlink.Inlines.Add(text);
             // A relative or malformed string, such as bad audio text from a response, makes the
             // Uri constructor throw. The caller's catch then shows the error message.
-            logHyperlink.NavigateUri = new Uri(uri);
-            txtDetails.Inlines.Add(logHyperlink);
+            hyperlink.NavigateUri = new Uri(uri);
+            txtDetails.Inlines.Add(hyperlink);
         }
 
         private void SetIcon()
