@@ -57,8 +57,7 @@ namespace MiniDict
             {
                 // Any other address is handed to the shell, which opens it with the default
                 // handler, such as the browser for http links.
-                var uri = e.Uri.AbsoluteUri;
-                Process.Start(uri);
+                Process.Start(e.Uri.AbsoluteUri);
             }
         }
 
