@@ -145,15 +145,15 @@ namespace MiniDict
         private void AddClose()
         {        
             AddTextHelp(Environment.NewLine);
-            AddHyperlinkTranslation("[关闭]", "http://www.velvetra.com");
+            AddHyperlinkHelp("[关闭]", "http://www.velvetra.com");
             AddTextHelp("     ");
-            AddHyperlinkTranslation("[检查更新]", "http://www.velvetra.com");
+            AddHyperlinkHelp("[检查更新]", "http://www.velvetra.com");
         }
 
         /// <summary>
         /// Passes this window so the link can close it or reach its owner.
         /// </summary>
-        private void AddHyperlinkTranslation(string text, string uri)
+        private void AddHyperlinkHelp(string text, string uri)
         {
             HyperlinkExtension hp = new HyperlinkExtension(this);
             hp.Inlines.Add(text);
